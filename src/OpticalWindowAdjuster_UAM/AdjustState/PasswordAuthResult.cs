@@ -1,0 +1,4 @@
+namespace BRIVETEC
+{
+    enum PasswordAuthResult { OK, None, Short, Long, Wrong, Error, Cancel }
+}

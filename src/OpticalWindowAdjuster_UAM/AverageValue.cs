@@ -1,0 +1,9 @@
+namespace BRIVETEC
+{
+    struct AverageValue
+    {
+        public int Average;
+        public int Min;
+        public int Max;
+    }
+}

@@ -1,0 +1,7 @@
+namespace BRIVETEC.Command
+{
+    enum SafetyCRParams
+    {
+        ContamiDATable,
+    }
+}

@@ -1,0 +1,7 @@
+namespace BRIVETEC.Command
+{
+    enum SafetyCWParams
+    {
+        ContamiDATable,
+    }
+}

@@ -1,0 +1,7 @@
+enum SafetyFEParams
+{
+    WriteComplete,
+    WriteConfirm,
+    WriteDiscard,
+    WriteEndWithoutReboot,
+}

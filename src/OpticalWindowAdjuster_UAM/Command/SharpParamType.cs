@@ -1,0 +1,12 @@
+namespace BRIVETEC.Command
+{
+    enum SharpParamType
+    {
+        BinDigit,
+        Decimal,
+        Hexadecimal,
+        SignedDecimal,
+        SignedHexadecimal,
+        AsciiString,
+    }
+}

@@ -1,0 +1,4 @@
+namespace BRIVETEC
+{
+    enum ContamiValueAdjustStep { LargeStep, SmallStep }
+}

@@ -1,0 +1,4 @@
+namespace BRIVETEC
+{
+    public enum ContinueStyle { Auto, Manual }
+}

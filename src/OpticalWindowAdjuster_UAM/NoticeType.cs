@@ -1,0 +1,4 @@
+namespace BRIVETEC
+{
+    enum NoticeLevel { CommandLog, Info, Error, DialogNG, DialogOK }
+}

@@ -1,0 +1,4 @@
+namespace BRIVETEC
+{
+    enum ApplicationState { Disconnected, Connected, Calculating, Stopping, InternalError }
+}

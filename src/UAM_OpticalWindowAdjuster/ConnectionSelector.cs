@@ -1,0 +1,4 @@
+namespace BRIVETEC
+{
+    enum ConnectionSelector { Serial }
+}

@@ -1,0 +1,4 @@
+namespace BRIVETEC
+{
+    enum PrePrepareResult { OK, SerialGetError, MSGetError, MSSettingCheckError, SettingModeError, FileCreationError }
+}
