@@ -27,7 +27,7 @@ namespace BRIVETEC.AdjustState
         {
             try
             {
-                if (this.CalcResult == StateResult.Pending)
+                if (this.CalcResult == StateResult.NotStarted)
                 {
                     this.CalcResult = StateResult.Calculating;
 

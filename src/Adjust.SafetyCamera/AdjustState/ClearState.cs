@@ -25,7 +25,7 @@ namespace BRIVETEC.AdjustState
         /// </summary>
         public override void Exec()
         {
-            if (this.CalcResult == StateResult.Pending)
+            if (this.CalcResult == StateResult.NotStarted)
             {
                 this.CalcResult = StateResult.Calculating;
 

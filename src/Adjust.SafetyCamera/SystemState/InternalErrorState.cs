@@ -58,7 +58,7 @@ namespace BRIVETEC.SystemState
             switch (nextState)
             {
                 // エラー終了のみ許容する
-                case ApplicationState.Error:
+                case ApplicationState.InternalError:
                     return this.TransitState(nextState);
                 default:
                     return this;

@@ -14,7 +14,7 @@ namespace BRIVETEC.AdjustState
         public StateResult CalcResult { get; protected set; }
 
         protected String CompletedText = "Adjustment completed.";
-        protected String FailedText = "Adjustment failed. Please try again." + Environment.NewLine +
+        protected static readonly String FailedText = "Adjustment failed. Please try again." + Environment.NewLine +
                                     "If it fails repeatedly, contact the help desk.";
         
         public BaseAdjustState()

@@ -2,7 +2,7 @@ namespace BRIVETEC
 {
     using System;
     using Com;
-    using CRC_Calculator;
+    using BRIVETEC.Command.CRC_Calculator;
     using BRIVETEC.Command;
 
     /// <summary>

@@ -21,7 +21,7 @@ namespace BRIVETEC.AdjustState
         /// </summary>
         public override void Exec()
         {
-            if(this.CalcResult == StateResult.NotStart)
+            if(this.CalcResult == StateResult.NotStarted)
             {
                 this.CalcResult = StateResult.Calculating;
 
@@ -70,7 +70,7 @@ namespace BRIVETEC.AdjustState
         /// </summary>
         public override void FinalizeExec()
         {
-            AsyncShowLogsCallback(NoticeLevel.DialogNG, new ShowMessages(this.FailedText, "ログファイル出力に失敗したため、調整は完了していません"));
+            AsyncShowLogsCallback(NoticeLevel.DialogNG, new ShowMessages(FailedText, "ログファイル出力に失敗したため、調整は完了していません"));
 
             this.IsDetailLogFileOutputEnable = false;
         }

@@ -26,7 +26,7 @@ namespace BRIVETEC.AdjustState
         /// </summary>
         public override void Exec()
         {
-            if(this.CalcResult == StateResult.NotStart)
+            if(this.CalcResult == StateResult.NotStarted)
             {
                 this.CalcResult = StateResult.Calculating;
 
@@ -84,12 +84,12 @@ namespace BRIVETEC.AdjustState
             if(this.CalcResult == StateResult.Canceled)
             {
                 // 途中キャンセルの場合
-                AsyncShowLogsCallback(NoticeLevel.DialogNG, new ShowMessages(this.FailedText, "調整途中で中断されたため、調整は正常に完了していません"));
+                AsyncShowLogsCallback(NoticeLevel.DialogNG, new ShowMessages(FailedText, "調整途中で中断されたため、調整は正常に完了していません"));
             }
             else
             {
                 // 計算失敗してるはずだからよしなにログ表示
-                AsyncShowLogsCallback(NoticeLevel.DialogNG, new ShowMessages(this.FailedText, "コンタミテーブル調整値の書き込みに失敗したため、調整は正常に完了していません"));
+                AsyncShowLogsCallback(NoticeLevel.DialogNG, new ShowMessages(FailedText, "コンタミテーブル調整値の書き込みに失敗したため、調整は正常に完了していません"));
             }
 
             this.IsDetailLogFileOutputEnable = false;
