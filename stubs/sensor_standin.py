@@ -76,7 +76,7 @@ class Sensor:
     def sharp(self, message):
         command, body = message[:3], message[3:-5]
         status, data = "00", ""
-        if command in ("#IN",):
+        if command == "#IN":
             pass
         elif command == "#PD":
             self.setting_mode = True

@@ -10,9 +10,9 @@ namespace BRIVETEC.Com
     internal class Serial : ICommandSender
     {
         /// <summary>
-        /// 受信待ちのタイムアウト（ミリ秒）
+        /// 送受信のタイムアウト（ミリ秒）
         /// </summary>
-        private readonly int ReadTimeout = 1000;
+        private readonly int PortTimeout = 1000;
 
         /// <summary>
         /// 現在のシリアルポート
@@ -43,7 +43,7 @@ namespace BRIVETEC.Com
             this.ClosePort();
             try
             {
-                this.myPort = new SerialPort(portName, 115200) { ReadTimeout = this.ReadTimeout, WriteTimeout = this.ReadTimeout };
+                this.myPort = new SerialPort(portName, 115200) { ReadTimeout = this.PortTimeout, WriteTimeout = this.PortTimeout };
                 this.myPort.Open();
             }
             catch (Exception)
