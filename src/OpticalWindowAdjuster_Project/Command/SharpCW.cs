@@ -53,9 +53,9 @@ namespace BRIVETEC.Command
         protected override bool NeedToWaitInterval { get; set; }
 
         /// <summary>
-        /// 送信する"パラメータ名=値"を取得します。
+        /// 送信する"パラメータ名=値"
         /// </summary>
-        public string Parameter { get; private set; }
+        private readonly string parameter;
 
         /// <summary>
         /// パラメータ書き込みコマンドを送信します。
@@ -85,7 +85,7 @@ namespace BRIVETEC.Command
                 return;
             }
 
-            this.Parameter = this.ParamType[parameterName][0] + "=" + value.ToString(this.ParamType[parameterName][1]);
+            this.parameter = this.ParamType[parameterName][0] + "=" + value.ToString(this.ParamType[parameterName][1]);
 
             this.InitializeParams();
         }
@@ -110,7 +110,7 @@ namespace BRIVETEC.Command
         /// </summary>
         protected override string CreateMessage()
         {
-            return this.Cmd + this.Parameter + this.DummyCRC + this.MessageEnd;
+            return this.Cmd + this.parameter + this.DummyCRC + this.MessageEnd;
         }
 
         /// <summary>
