@@ -20,10 +20,22 @@ namespace BRIVETEC
                 UI.AsyncShowSerialNumber(string.Empty);
                 adjustStartTime = DateTime.Now;
                 outputManager.RefreshValues();
-                adjustTask = Task.Factory.StartNew(StartAdjust, mainTaskCancelToken.Token).ContinueWith((_) =>
+                adjustTask = Task.Factory.StartNew(StartAdjust, mainTaskCancelToken.Token).ContinueWith((antecedent) =>
                 {
+                    // どの状態でも捕捉されない例外で止まった場合、状態は計算途中のまま残るため、エラー終了とする
+                    if (antecedent.IsFaulted)
+                    {
+                        OutputLogs(NoticeLevel.Error, new ShowMessages("An unexpected error occurred.", "予期しないエラーが発生しました：" + antecedent.Exception.InnerException.Message));
+                    }
                     currentAdjustState.FinalizeExec();
-                    currentAdjustState.SetSystemStateByResult();
+                    if (antecedent.IsFaulted)
+                    {
+                        SetSystemState(ApplicationState.InternalError);
+                    }
+                    else
+                    {
+                        currentAdjustState.SetSystemStateByResult();
+                    }
 
                     if (currentAdjustState.CalcResult == StateResult.Canceled)
                     {

@@ -187,6 +187,37 @@ namespace BRIVETEC.Tests
         }
 
         [Fact]
+        public void ClosingTheWindowWhileTheTableIsWrittenLogsTheErrorAndDisconnects()
+        {
+            using (var sensor = new StandIn())
+            {
+                var form = new RecordingForm(Password);
+                new OpticalWindowAdjuster(form);
+                form.ConnectCallback(StandIn.Port);
+                bool isCanceled = false;
+                // The user answers Yes just as the table is being written; no state catches the cancel there.
+                form.OnShown = text =>
+                {
+                    if (text == "Updating adjusted parameters in sensor.")
+                    {
+                        form.ExecutionCancelCallback();
+                        isCanceled = true;
+                    }
+                };
+                form.AsyncStartAdjustCallback();
+                RecordingForm.WaitUntil(() => isCanceled);
+
+                form.ExitApplicationCallback();
+
+                Assert.Contains("An unexpected error occurred.", form.Shown(NoticeLevel.Error));
+                Assert.False(form.IsAdjusting);
+                Assert.False(form.AdjustEnabled);
+                Assert.Equal("0", sensor.State["setting_mode"]);
+                Assert.Equal(2, Directory.GetFiles(Path.GetDirectoryName(form.FileOutputFolder)).Length);
+            }
+        }
+
+        [Fact]
         public void TheMainWindowDoesNotCloseDuringAReboot()
         {
             var form = new CustomerForm();

@@ -97,6 +97,9 @@ namespace BRIVETEC.Tests
         public List<string> AdjustButtonHistory = new List<string>();
         public List<PasswordAuthResult> PasswordErrors = new List<PasswordAuthResult>();
 
+        /// <summary>Called with each English text shown, on the thread that shows it.</summary>
+        public Action<string> OnShown = text => { };
+
         public void AsyncSwitchInputEnable(bool isEnable) { }
         public void AsyncSwitchSearchEnable(bool isEnable) { }
         public void AsyncSwitchCOMListEnable(bool isEnable) { }
@@ -124,6 +127,7 @@ namespace BRIVETEC.Tests
             {
                 this.logs.Add(new KeyValuePair<NoticeLevel, ShowMessages>(level, messages));
             }
+            this.OnShown(messages.Simple);
         }
 
         public PasswordInput ShowPasswordInputDialog()
