@@ -661,7 +661,7 @@ namespace BRIVETEC
                 return false;
             }
 
-            var result_res2 = SharpCR.Send(SharpCRParams.ContamiThresholdLow);
+            var result_res2 = SharpCR.Send(SharpCRParams.ContamiThresholdHigh);
             if (result_res2.CommunicationStatus != CommunicationStatus.OK)
             {
                 OutputLogs(NoticeLevel.Error, new ShowMessages("Failed to obtain sensor parameter.", "#CRコマンドエラー：Reserved2パラメータの読み出しに失敗しました"));

@@ -57,6 +57,21 @@ namespace BRIVETEC.Tests
             Assert.Equal(Frame("000E", "FS00"), sent);
         }
 
+        [Theory]
+        [InlineData("#IN000000\n", true, CommunicationStatus.OK)]
+        [InlineData("#IN01\n", true, CommunicationStatus.LengthError)]
+        [InlineData("#IN010000\n", true, CommunicationStatus.StatusError)]
+        [InlineData("", true, CommunicationStatus.NoReply)]
+        [InlineData("", false, CommunicationStatus.DisconnectError)]
+        public void SharpReplyIsCheckedForLengthAndStatus(string reply, bool isConnected, CommunicationStatus expected)
+        {
+            string sent = null;
+            Line(message => { sent = message; return reply; }, isConnected);
+
+            Assert.Equal(expected, SharpIN.Send().CommunicationStatus);
+            Assert.Equal("#INFFFF\n", sent);
+        }
+
         [Fact]
         public void SharpCRTakesTheValueOnlyForTheNameItAskedFor()
         {
@@ -148,6 +163,24 @@ namespace BRIVETEC.Tests
             Assert.True(below.CheckResult.IsValidValue);
             Assert.False(at.CheckResult.IsValidValue);
             Assert.Equal(2, at.CheckResult.channel);
+        }
+
+        [Fact]
+        public void VerifyingTheResetParametersReadsEachOneBack()
+        {
+            var owa = new OpticalWindowAdjuster(new RecordingForm());
+            MethodInfo verify = typeof(OpticalWindowAdjuster).GetMethod("VerifyParameters", BindingFlags.NonPublic | BindingFlags.Instance);
+            var sensor = new Dictionary<string, string> { { "reserved_1", "00032" }, { "reserved_2", "001DA" }, { "developer_mode", "000" } };
+            Line(message =>
+            {
+                string name = message.Substring(3, message.Length - 8);
+                return "#CR00:" + name + "=" + (sensor.ContainsKey(name) ? sensor[name] : "00000") + "0000\n";
+            });
+
+            Assert.False((bool)verify.Invoke(owa, null));
+
+            sensor["reserved_2"] = "00032";
+            Assert.True((bool)verify.Invoke(owa, null));
         }
 
         [Fact]

@@ -135,10 +135,6 @@ namespace BRIVETEC.Command
                     CommunicationStatus = CommunicationStatus.ProtocolError;
                 }
             }
-            else
-            {
-                CommunicationStatus = CommunicationStatus.StatusError;
-            }
             // インターバルが必要かどうかを確認
             if (NeedToWaitInterval)
             {
