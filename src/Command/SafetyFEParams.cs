@@ -1,7 +1,10 @@
-enum SafetyFEParams
+namespace BRIVETEC.Command
 {
-    WriteComplete,
-    WriteConfirm,
-    WriteDiscard,
-    WriteEndWithoutReboot,
+    enum SafetyFEParams
+    {
+        WriteComplete,
+        WriteConfirm,
+        WriteDiscard,
+        WriteEndWithoutReboot,
+    }
 }
