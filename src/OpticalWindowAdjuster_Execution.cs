@@ -62,7 +62,7 @@ namespace BRIVETEC
             do
             {
                 currentAdjustState.Exec();
-                currentAdjustState = currentAdjustState.Transmit();
+                currentAdjustState = currentAdjustState.Transit();
             } while (!(currentAdjustState.IsAdjustCompleted ||
                         currentAdjustState.CalcResult == StateResult.PasswordAuthCanceled ||
                         currentAdjustState.CalcResult == StateResult.Canceled ||

@@ -56,7 +56,7 @@ namespace BRIVETEC.AdjustState
         /// 状態遷移処理を行います。
         /// </summary>
         /// <returns>次に遷移する状態を定義した変数を戻り値として返します。</returns>
-        public override IAdjustState Transmit()
+        public override IAdjustState Transit()
         {
             IAdjustState result;
 

@@ -26,7 +26,7 @@ namespace BRIVETEC.AdjustState
         
         public abstract void Exec();
 
-        public abstract IAdjustState Transmit();
+        public abstract IAdjustState Transit();
 
         public void SetSystemStateByResult()
         {

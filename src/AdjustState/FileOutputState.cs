@@ -42,7 +42,7 @@ namespace BRIVETEC.AdjustState
         /// 遷移先判断
         /// </summary>
         /// <returns>置き換わる自クラス</returns>
-        public override IAdjustState Transmit()
+        public override IAdjustState Transit()
         {
             // 初期状態
             IAdjustState to;

@@ -17,7 +17,7 @@ namespace BRIVETEC.AdjustState
         {
         }
 
-        public override IAdjustState Transmit()
+        public override IAdjustState Transit()
         {
             return this;
         }

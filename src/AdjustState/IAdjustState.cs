@@ -6,7 +6,7 @@ namespace BRIVETEC.AdjustState
         StateResult CalcResult { get; }
         bool IsDetailLogFileOutputEnable { get; }
         void Exec();
-        IAdjustState Transmit();
+        IAdjustState Transit();
         void FinalizeExec();
         void SetSystemStateByResult();
     }

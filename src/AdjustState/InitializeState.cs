@@ -35,7 +35,7 @@ namespace BRIVETEC.AdjustState
             }
         }
 
-        public override IAdjustState Transmit()
+        public override IAdjustState Transit()
         {
             switch (CalcResult)
             {

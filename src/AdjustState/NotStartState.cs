@@ -14,7 +14,7 @@ namespace BRIVETEC.AdjustState
 
         public override void Exec() { }
 
-        public override IAdjustState Transmit()
+        public override IAdjustState Transit()
         {
             return this;
         }

@@ -44,7 +44,7 @@ namespace BRIVETEC.AdjustState
             }
         }
 
-        public override IAdjustState Transmit()
+        public override IAdjustState Transit()
         {
             IAdjustState result;
             switch (this.CalcResult)

@@ -36,7 +36,7 @@ namespace BRIVETEC.AdjustState
             }
         }
 
-        public override IAdjustState Transmit()
+        public override IAdjustState Transit()
         {
             IAdjustState nextState;
             switch (CalcResult)

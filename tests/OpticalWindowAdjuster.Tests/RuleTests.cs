@@ -207,13 +207,13 @@ namespace BRIVETEC.Tests
             CheckState.CheckAllChannelResultCallback = () => true;
             var passed = new CheckState();
             passed.Exec();
-            Assert.IsType<ClearState>(passed.Transmit());
+            Assert.IsType<ClearState>(passed.Transit());
 
             CheckState.CheckAllChannelResultCallback = () => false;
             var failed = new CheckState();
             failed.Exec();
             Assert.Equal(StateResult.ErrorOccured, failed.CalcResult);
-            Assert.Same(failed, failed.Transmit());
+            Assert.Same(failed, failed.Transit());
         }
 
         [Fact]
