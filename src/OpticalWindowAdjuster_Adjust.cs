@@ -143,14 +143,14 @@ namespace BRIVETEC
             }
 
             OutputLogs(NoticeLevel.Info, new ShowMessages("Checking sensor parameters.", "センサから取得したコンタミテーブル値のチェックを行います"));
-            Func<int, bool> isInvalidlValue = (int value) =>
+            Func<int, bool> isValidValue = (int value) =>
             {
                 if (value == Config.IllegalContamiDAValue) { return false; }
                 return true;
             };
             for (int channel = 0; channel < Config.MaxContamiChannel; channel++)
             {
-                if (!isInvalidlValue(resultValue.Low.preAdjust[channel]) || !isInvalidlValue(resultValue.High.preAdjust[channel]))
+                if (!isValidValue(resultValue.Low.preAdjust[channel]) || !isValidValue(resultValue.High.preAdjust[channel]))
                 {
                     OutputLogs(NoticeLevel.Error, new ShowMessages("Illegal parameters detected.", "コンタミテーブルの読み込み値が異常です"));
                     return false;
@@ -192,13 +192,13 @@ namespace BRIVETEC
             ThrowExceptionIfMainTaskCanceled();
 
             OutputLogs(NoticeLevel.Info, new ShowMessages("Checking sensor status.", "センサのロックアウトチェックを行います"));
-            var commandResult_SR01 = SafetyAR01.Send();
-            if (commandResult_SR01.CommunicationStatus != CommunicationStatus.OK)
+            var commandResult_AR01 = SafetyAR01.Send();
+            if (commandResult_AR01.CommunicationStatus != CommunicationStatus.OK)
             {
                 OutputLogs(NoticeLevel.Error, new ShowMessages("Failed to obtain sensor status.", "安全AR01コマンドエラー：ロックアウトステータスの取得に失敗しました"));
                 return false;
             }
-            if (commandResult_SR01.ReceivedLockoutStatus == CommandConfig.SafetyARLockoutValue)
+            if (commandResult_AR01.ReceivedLockoutStatus == CommandConfig.SafetyARLockoutValue)
             {
                 OutputLogs(NoticeLevel.Error, new ShowMessages("Sensor is in lockout state. Can not start adjustment.", "センサがロックアウトしています。調整を開始できません"));
                 return false;
@@ -494,14 +494,14 @@ namespace BRIVETEC
                 return false;
             }
 
-            Func<int, bool> isInvalidlValue = (int value) =>
+            Func<int, bool> isValidValue = (int value) =>
             {
                 if (value < Config.MinContamiDAValue || value > Config.MaxContamiDAValue) { return false; }
                 return true;
             };
             for (int channel = 0; channel < Config.MaxContamiChannel; channel++)
             {
-                if (!isInvalidlValue(lowContamiTable[channel]) || !isInvalidlValue(highContamiTable[channel]))
+                if (!isValidValue(lowContamiTable[channel]) || !isValidValue(highContamiTable[channel]))
                 {
                     // 算出後に不正なコンタミ調整値を出力しているため、ここには入らない想定
                     OutputLogs(NoticeLevel.Error, new ShowMessages("Adjust parameters are illegal.", "コンタミテーブルの読み込み値が異常です（channel:" + (channel + 1) + " Low=" + lowContamiTable[channel] + " High=" + highContamiTable[channel] + "）"));
