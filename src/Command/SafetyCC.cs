@@ -100,22 +100,22 @@ namespace BRIVETEC.Command
         protected override byte[] CreateMessage()
         {
             // データ部の長さ
-            byte[] result10 = ConcatByteArray(STX, this.CmdLength);
+            byte[] returnArray = ConcatByteArray(STX, this.CmdLength);
             
             // コマンド文字列
-            result10 = ConcatByteArray(result10, this.Cmd);
+            returnArray = ConcatByteArray(returnArray, this.Cmd);
 
             // 主機能固定だからよしなに．．
-            result10 = ConcatByteArray(result10, "00");
+            returnArray = ConcatByteArray(returnArray, "00");
 
             // CRCの計算
-            result10 = ConcatByteArray(result10, MyCRC.CalculateCRC(this.CmdLength + this.Cmd + "00"));
+            returnArray = ConcatByteArray(returnArray, MyCRC.CalculateCRC(this.CmdLength + this.Cmd + "00"));
 
             // 終端文字
-            result10 = ConcatByteArray(result10, ETX);
+            returnArray = ConcatByteArray(returnArray, ETX);
 
             // メッセージ終わり
-            return result10;
+            return returnArray;
         }
 
         protected override bool ReshapeData(string receiveData)

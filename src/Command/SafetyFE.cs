@@ -134,22 +134,22 @@ namespace BRIVETEC.Command
         protected override byte[] CreateMessage()
         {
             // データ部の長さ
-            byte[] result10 = ConcatByteArray(STX, this.CmdLength);
+            byte[] returnArray = ConcatByteArray(STX, this.CmdLength);
 
             // コマンド文字
-            result10 = ConcatByteArray(result10, this.Cmd);
+            returnArray = ConcatByteArray(returnArray, this.Cmd);
 
             // 送信確認ステータス
-            result10 = ConcatByteArray(result10, this.sendConfirmStatus);
+            returnArray = ConcatByteArray(returnArray, this.sendConfirmStatus);
 
             // CRC
-            result10 = ConcatByteArray(result10, MyCRC.CalculateCRC(this.CmdLength + this.Cmd + this.sendConfirmStatus));
+            returnArray = ConcatByteArray(returnArray, MyCRC.CalculateCRC(this.CmdLength + this.Cmd + this.sendConfirmStatus));
 
             // 終端文字
-            result10 = ConcatByteArray(result10, ETX);
+            returnArray = ConcatByteArray(returnArray, ETX);
 
             // メッセージ終わり
-            return result10;
+            return returnArray;
         }
 
         /// <summary>

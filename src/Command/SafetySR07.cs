@@ -139,22 +139,22 @@ namespace BRIVETEC.Command
         protected override byte[] CreateMessage()
         {
             // データ部の長さ
-            byte[] result10 = ConcatByteArray(STX, this.CmdLength);
+            byte[] returnArray = ConcatByteArray(STX, this.CmdLength);
 
             // コマンド文字列
-            result10 = ConcatByteArray(result10, this.Cmd);
+            returnArray = ConcatByteArray(returnArray, this.Cmd);
 
             // サブコマンド文字列
-            result10 = ConcatByteArray(result10, this.SubCmd);
+            returnArray = ConcatByteArray(returnArray, this.SubCmd);
 
             // CRC
-			result10 = ConcatByteArray(result10, MyCRC.CalculateCRC(this.CmdLength + this.Cmd + this.SubCmd));
+			returnArray = ConcatByteArray(returnArray, MyCRC.CalculateCRC(this.CmdLength + this.Cmd + this.SubCmd));
 
             // 終端文字
-            result10 = ConcatByteArray(result10, ETX);
+            returnArray = ConcatByteArray(returnArray, ETX);
 
             // メッセージ終わり
-            return result10;
+            return returnArray;
         }
 
         protected override bool ReshapeData(string receiveData)
