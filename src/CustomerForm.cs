@@ -67,17 +67,17 @@ namespace BRIVETEC
         /// <param name="isEnable">有効にするならtrue</param>
         public void AsyncSwitchSearchEnable(bool isEnable)
         {
-            Action<bool> switchTextBoxEnable = (flag) =>
+            Action<bool> switchEnable = (flag) =>
             {
                 this.btSearch.Enabled = flag;
             };
             if (this.InvokeRequired)
             {
-                this.Invoke(switchTextBoxEnable, isEnable);
+                this.Invoke(switchEnable, isEnable);
             }
             else
             {
-                switchTextBoxEnable(isEnable);
+                switchEnable(isEnable);
             }
         }
 
@@ -87,17 +87,17 @@ namespace BRIVETEC
         /// <param name="isEnable">有効にするならtrue</param>
         public void AsyncSwitchCOMListEnable(bool isEnable)
         {
-            Action<bool> switchTextBoxEnable = (flag) =>
+            Action<bool> switchEnable = (flag) =>
             {
                 this.cbComList.Enabled = flag;
             };
             if (this.InvokeRequired)
             {
-                this.Invoke(switchTextBoxEnable, isEnable);
+                this.Invoke(switchEnable, isEnable);
             }
             else
             {
-                switchTextBoxEnable(isEnable);
+                switchEnable(isEnable);
             }
         }
 
@@ -107,17 +107,17 @@ namespace BRIVETEC
         /// <param name="isEnable">有効にするならtrue</param>
         public void AsyncSwitchConnectionEnable(bool isEnable)
         {
-            Action<bool> switchTextBoxEnable = (flag) =>
+            Action<bool> switchEnable = (flag) =>
             {
                 this.btConnect.Enabled = flag;
             };
             if (this.InvokeRequired)
             {
-                this.Invoke(switchTextBoxEnable, isEnable);
+                this.Invoke(switchEnable, isEnable);
             }
             else
             {
-                switchTextBoxEnable(isEnable);
+                switchEnable(isEnable);
             }
         }
 
@@ -127,17 +127,17 @@ namespace BRIVETEC
         /// <param name="isEnable">有効にするならtrue</param>
         public void AsyncSwitchDisconnectionEnable(bool isEnable)
         {
-            Action<bool> switchTextBoxEnable = (flag) =>
+            Action<bool> switchEnable = (flag) =>
             {
                 this.btDisconnect.Enabled = flag;
             };
             if (this.InvokeRequired)
             {
-                this.Invoke(switchTextBoxEnable, isEnable);
+                this.Invoke(switchEnable, isEnable);
             }
             else
             {
-                switchTextBoxEnable(isEnable);
+                switchEnable(isEnable);
             }
         }
 
@@ -153,17 +153,17 @@ namespace BRIVETEC
         /// <param name="isEnable">有効にするならtrue</param>
         public void AsyncSwitchAdjustEnable(bool isEnable)
         {
-            Action<bool> switchTextBoxEnable = (flag) =>
+            Action<bool> switchEnable = (flag) =>
             {
                 this.btAdjustStart.Enabled = flag;
             };
             if (this.InvokeRequired)
             {
-                this.Invoke(switchTextBoxEnable, isEnable);
+                this.Invoke(switchEnable, isEnable);
             }
             else
             {
-                switchTextBoxEnable(isEnable);
+                switchEnable(isEnable);
             }
         }
 
