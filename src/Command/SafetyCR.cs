@@ -71,7 +71,7 @@ namespace BRIVETEC.Command
             CRCIndex = 4107;
             StatusIndex = 9;
             DataIndex = 11;
-            DataLength = 4096;
+            DataLength = CommandConfig.SafetyCWCorrectionDataLength;
             HasDataFiled = true;
             NeedToReshapeData = false;
             NeedToWaitInterval = false;

@@ -113,7 +113,7 @@ namespace BRIVETEC.Command
             this.CRCIndex = 0x1003;
             this.StatusIndex = 0x1001;
             this.DataIndex = 9;
-            this.DataLength = 0x1000;
+            this.DataLength = CommandConfig.SafetyCWCorrectionDataLength;
             this.HasDataFiled = true;
             this.NeedToReshapeData = false;
             this.NeedToWaitInterval = false;
