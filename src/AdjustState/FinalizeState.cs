@@ -1,5 +1,3 @@
-using BRIVETEC.AdjustState;
-
 namespace BRIVETEC.AdjustState
 {
     internal class FinalizeState : BaseAdjustState
