@@ -13,9 +13,9 @@ using Xunit;
 namespace BRIVETEC.Tests
 {
     /// <summary>
-    /// The rules the jobs rest on, each fed by a scripted line instead of the sensor.
+    /// The checks and rules those uses rest on, each fed by a scripted line instead of the sensor.
     /// </summary>
-    public class RuleTests
+    public class ComponentTests
     {
         private class ScriptedSender : ICommandSender
         {

@@ -6,9 +6,9 @@ using Xunit;
 namespace BRIVETEC.Tests
 {
     /// <summary>
-    /// Each job of the program, through OpticalWindowAdjuster as Program joins it, against the sensor stand-in.
+    /// Each use of the program, through OpticalWindowAdjuster as Program sets it up, against the sensor stand-in.
     /// </summary>
-    public class JobTests
+    public class EndToEndTests
     {
         private const string Password = "12345678";
 
