@@ -36,8 +36,8 @@ namespace BRIVETEC
             this.btDisconnect = new System.Windows.Forms.Button();
             this.btAdjustStart = new System.Windows.Forms.Button();
             this.statusStrip1 = new System.Windows.Forms.StatusStrip();
-            this.toolStripStatusLabel2 = new System.Windows.Forms.ToolStripStatusLabel();
-            this.toolStripStatusLabel1 = new System.Windows.Forms.ToolStripStatusLabel();
+            this.lbSerialNumber = new System.Windows.Forms.ToolStripStatusLabel();
+            this.lbStatus = new System.Windows.Forms.ToolStripStatusLabel();
             this.label1 = new System.Windows.Forms.Label();
             this.groupBox1.SuspendLayout();
             this.statusStrip1.SuspendLayout();
@@ -124,8 +124,8 @@ namespace BRIVETEC
             // statusStrip1
             // 
             this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.toolStripStatusLabel2,
-            this.toolStripStatusLabel1});
+            this.lbSerialNumber,
+            this.lbStatus});
             this.statusStrip1.Location = new System.Drawing.Point(0, 159);
             this.statusStrip1.Name = "statusStrip1";
             this.statusStrip1.Size = new System.Drawing.Size(454, 27);
@@ -133,19 +133,19 @@ namespace BRIVETEC
             this.statusStrip1.TabIndex = 30;
             this.statusStrip1.Text = "statusStrip1";
             // 
-            // toolStripStatusLabel2
+            // lbSerialNumber
             // 
-            this.toolStripStatusLabel2.AutoSize = false;
-            this.toolStripStatusLabel2.BorderSides = System.Windows.Forms.ToolStripStatusLabelBorderSides.Right;
-            this.toolStripStatusLabel2.Name = "toolStripStatusLabel2";
-            this.toolStripStatusLabel2.Size = new System.Drawing.Size(160, 22);
-            this.toolStripStatusLabel2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            this.lbSerialNumber.AutoSize = false;
+            this.lbSerialNumber.BorderSides = System.Windows.Forms.ToolStripStatusLabelBorderSides.Right;
+            this.lbSerialNumber.Name = "lbSerialNumber";
+            this.lbSerialNumber.Size = new System.Drawing.Size(160, 22);
+            this.lbSerialNumber.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // toolStripStatusLabel1
+            // lbStatus
             // 
-            this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
-            this.toolStripStatusLabel1.Size = new System.Drawing.Size(20, 22);
-            this.toolStripStatusLabel1.Text = "\u3000";
+            this.lbStatus.Name = "lbStatus";
+            this.lbStatus.Size = new System.Drawing.Size(20, 22);
+            this.lbStatus.Text = "\u3000";
             // 
             // label1
             // 
@@ -190,8 +190,8 @@ namespace BRIVETEC
         private System.Windows.Forms.Button btDisconnect;
         private System.Windows.Forms.Button btAdjustStart;
         private System.Windows.Forms.StatusStrip statusStrip1;
-        private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel2;
-        private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel1;
+        private System.Windows.Forms.ToolStripStatusLabel lbSerialNumber;
+        private System.Windows.Forms.ToolStripStatusLabel lbStatus;
         private System.Windows.Forms.Label label1;
     }
 }

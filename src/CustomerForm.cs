@@ -196,7 +196,7 @@ namespace BRIVETEC
         {
             Action<string> showSerialNumber = (string number) =>
             {
-                this.toolStripStatusLabel2.Text = "Serial number : " + number;
+                this.lbSerialNumber.Text = "Serial number : " + number;
             };
             if (this.InvokeRequired)
             {
@@ -249,11 +249,11 @@ namespace BRIVETEC
                     break;
 
                 case NoticeLevel.Error:
-                    this.toolStripStatusLabel1.Text = messages.Simple;
+                    this.lbStatus.Text = messages.Simple;
                     break;
 
                 case NoticeLevel.Info:
-                    this.toolStripStatusLabel1.Text = messages.Simple;
+                    this.lbStatus.Text = messages.Simple;
                     break;
 
                 case NoticeLevel.CommandLog:
@@ -267,7 +267,7 @@ namespace BRIVETEC
                         this.logText = messages.Simple;
                     }
 
-                    this.toolStripStatusLabel1.Text = messages.Simple + new string('.', this.logCount / this.LogCoefficient);
+                    this.lbStatus.Text = messages.Simple + new string('.', this.logCount / this.LogCoefficient);
                     break;
             }
         }
@@ -419,7 +419,7 @@ namespace BRIVETEC
         {
             this.RefreshSerialPortList();
 
-            this.toolStripStatusLabel1.Text = "";
+            this.lbStatus.Text = "";
         }
 
         /// <summary>
