@@ -97,7 +97,7 @@ namespace BRIVETEC.Command
                 this.CommunicationStatus = CommunicationStatus.MessageCreationError;
             }
 
-            if (this.DataLength != this.WriteData.Length)
+            if (this.WriteData == null || this.DataLength != this.WriteData.Length)
             {
                 this.CommunicationStatus = CommunicationStatus.MessageCreationError;
             }

@@ -57,6 +57,17 @@ namespace BRIVETEC.Tests
             Assert.Equal(Frame("000E", "FS00"), sent);
         }
 
+        [Fact]
+        public void SafetyCWWithAnUnknownKindOrNoDataIsNotSent()
+        {
+            bool isSent = false;
+            Line(message => { isSent = true; return string.Empty; });
+
+            Assert.Equal(CommunicationStatus.MessageCreationError, SafetyCW.Send(SafetyCWParams.ContamiDATable, null).CommunicationStatus);
+            Assert.Equal(CommunicationStatus.MessageCreationError, SafetyCW.Send((SafetyCWParams)1, new string('0', CommandConfig.SafetyCWCorrectionDataLength)).CommunicationStatus);
+            Assert.False(isSent);
+        }
+
         [Theory]
         [InlineData("#IN000000\n", true, CommunicationStatus.OK)]
         [InlineData("#IN01\n", true, CommunicationStatus.LengthError)]
