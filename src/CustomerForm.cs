@@ -328,8 +328,10 @@ namespace BRIVETEC
         {
             this.userInputPassword = new PasswordInput(false, string.Empty);
 
-            PasswordForm p = new PasswordForm();
-            p.ShowDialog();
+            using (PasswordForm p = new PasswordForm())
+            {
+                p.ShowDialog();
+            }
 
             return this.userInputPassword;
         }
@@ -364,8 +366,10 @@ namespace BRIVETEC
                     break;
             }
 
-            PasswordForm p = new PasswordForm(errorMes);
-            p.ShowDialog();
+            using (PasswordForm p = new PasswordForm(errorMes))
+            {
+                p.ShowDialog();
+            }
 
             return this.userInputPassword;
         }

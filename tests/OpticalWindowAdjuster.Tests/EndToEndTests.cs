@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -129,6 +131,34 @@ namespace BRIVETEC.Tests
                 Assert.True(form.AdjustEnabled);
                 Assert.True(form.DisconnectEnabled);
             }
+        }
+
+        [Fact]
+        public void PasswordDialogHandsOnWhatWasTypedAndIsReleasedAfterOK()
+        {
+            var form = new CustomerForm();
+            new OpticalWindowAdjuster(form);
+            var dialogs = new List<PasswordForm>();
+            EventHandler typeAndPressOK = (sender, e) =>
+            {
+                foreach (var dialog in Application.OpenForms.OfType<PasswordForm>().Where(dialog => dialog.Visible).Except(dialogs).ToList())
+                {
+                    dialogs.Add(dialog);
+                    Find(dialog, "tbPassword").Text = Password;
+                    ((Button)Find(dialog, "btOK")).PerformClick();
+                }
+            };
+            Application.Idle += typeAndPressOK;
+
+            PasswordInput first = form.ShowPasswordInputDialog();
+            PasswordInput again = form.ShowPasswordInputDialog(PasswordAuthResult.Wrong);
+            Application.Idle -= typeAndPressOK;
+
+            Assert.True(first.IsInputted && again.IsInputted);
+            Assert.Equal(Password, again.Password);
+            Assert.Equal(2, dialogs.Count);
+            Assert.All(dialogs, dialog => Assert.True(dialog.IsDisposed));
+            form.Dispose();
         }
 
         [Fact]
