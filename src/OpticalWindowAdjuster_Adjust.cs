@@ -251,9 +251,11 @@ namespace BRIVETEC
             currentConnection.IsSystemStateTransitEnable = false;
             string prevCOMPort = currentConnection.CurrentCOMPort;
             currentConnection.Disconnect();
-            RebootWaitForm dialog = new RebootWaitForm(ContinueStyle.Auto, waitTimeSec);
-            dialog.CountStart();
-            dialog.ShowDialog();
+            using (RebootWaitForm dialog = new RebootWaitForm(ContinueStyle.Auto, waitTimeSec))
+            {
+                dialog.CountStart();
+                dialog.ShowDialog();
+            }
             currentConnection.Connect(prevCOMPort);
             currentConnection.IsLogOutputEnable = true;
             currentConnection.IsSystemStateTransitEnable = true;

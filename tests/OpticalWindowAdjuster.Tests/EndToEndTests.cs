@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using BRIVETEC.Command;
 using Xunit;
 
 namespace BRIVETEC.Tests
@@ -192,6 +194,29 @@ namespace BRIVETEC.Tests
                 Assert.Single(form.Shown(NoticeLevel.DialogNG));
                 Assert.False(form.AdjustEnabled);
                 Assert.Equal("1500,1520,1540,1560,1580,1600,1620,1640", sensor.State["low"]);
+            }
+        }
+
+        [Fact]
+        public void RebootWaitDialogIsReleasedOnceTheSensorAnswersAgain()
+        {
+            using (new StandIn())
+            {
+                var form = new RecordingForm();
+                var owa = new OpticalWindowAdjuster(form);
+                form.ConnectCallback(StandIn.Port);
+                // The sensor takes the reboot (安全FE) only in setting mode.
+                Assert.Equal(CommunicationStatus.OK, SharpPD.Send().CommunicationStatus);
+                var dialogs = new List<RebootWaitForm>();
+                EventHandler watch = (sender, e) => dialogs.AddRange(Application.OpenForms.OfType<RebootWaitForm>().Except(dialogs).ToList());
+                Application.Idle += watch;
+
+                MethodInfo reboot = typeof(OpticalWindowAdjuster).GetMethod("RebootSensor", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.True((bool)reboot.Invoke(owa, new object[] { new ShowMessages("Rebooting sensor.", "センサを再起動します"), 1 }));
+                Application.Idle -= watch;
+
+                Assert.Single(dialogs);
+                Assert.True(dialogs[0].IsDisposed);
             }
         }
 
